@@ -1,0 +1,55 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using AppServer;
+using KPePrisarelBD;
+using Xunit;
+
+// The stand-in's user and password, its console and its records are shared by the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace KPePrisarelBD.Tests
+{
+    /// <summary>
+    /// Hosts the stand-in back end on a free loopback port for one test, with a KPePrisarel that
+    /// has not connected yet. Restarting the host is how a test loses the link.
+    /// </summary>
+    public abstract class BackEnd : IDisposable
+    {
+        protected readonly KPePrisarel Kp = new KPePrisarel();
+        protected readonly string Puerto;
+        private ServiceHost host;
+
+        protected BackEnd()
+        {
+            AppServerService.Usuario = "usuario";
+            AppServerService.Clave = "clave";
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            Puerto = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
+            libre.Stop();
+            host = AppServerService.Abrir(int.Parse(Puerto));
+        }
+
+        /// <summary>Connects and logs in as the stand-in's user.</summary>
+        protected void Conectar()
+        {
+            Kp.Set_Appserver("localhost", Puerto);
+            object datos;
+            string error;
+            Assert.Equal(0, Kp.ProgramLogin(new object[] { "usuario", "clave" }, out datos, out error));
+        }
+
+        protected void Reiniciar()
+        {
+            host.Close();
+            host = AppServerService.Abrir(int.Parse(Puerto));
+        }
+
+        public void Dispose()
+        {
+            host.Abort();
+        }
+    }
+}
