@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Text;
 using AppServer;
 using KPePrisarelBD;
 using Xunit;
@@ -39,6 +40,25 @@ namespace KPePrisarelBD.Tests
             object datos;
             string error;
             Assert.Equal(0, Kp.ProgramLogin(new object[] { "usuario", "clave" }, out datos, out error));
+        }
+
+        /// <summary>Applies the records to the provider as one UTF-8 data packet.</summary>
+        protected object Aplicar(string proveedor, params string[] registros)
+        {
+            int errores;
+            object owner = null;
+            object res = Kp.AS_ApplyUpdates(proveedor, Encoding.UTF8.GetBytes(string.Join("\n", registros)), -1, out errores, ref owner);
+            Assert.Equal(0, errores);
+            return res;
+        }
+
+        /// <summary>Reads the provider's first records back as the data packet's text.</summary>
+        protected string Leer(string proveedor, int cuantos)
+        {
+            int registros;
+            object parametros = DBNull.Value;
+            object owner = null;
+            return Encoding.UTF8.GetString((byte[])Kp.AS_GetRecords(proveedor, cuantos, out registros, 0, "", ref parametros, ref owner));
         }
 
         protected void Reiniciar()
