@@ -48,8 +48,7 @@ namespace KPePrisarelBD
         private void InicializaServer()
         {
             this.Set_Appserver(g_valueA, g_valueB);
-            // Only a return of 1 counts as a failed login here. ProgramLogin returns 0 on
-            // communication or timeout errors, so those cases do not throw at this point.
+            // A return of 1 is a failed login: refused, or lost on a communication or timeout error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -58,12 +57,16 @@ namespace KPePrisarelBD
 
         /// <summary>
         /// Keeps both values so InicializaServer can open an equal channel later. Every call
-        /// replaces the current channel without closing the previous one.
+        /// aborts the previous channel, which may be broken, and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (this.com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             this.com = new ServiceWrapper<IKPePrisarelWCF>(valueA, valueB).Channel;
         }
 
@@ -378,17 +381,17 @@ namespace KPePrisarelBD
             }
             catch (CommunicationException ce)
             {
-                // Connection and timeout errors do not throw. They return 0, with 0 as the output
-                // data and the exception text as the error.
+                // Connection and timeout errors do not throw. They return 1, as a refused login
+                // does, with 0 as the output data and the exception text as the error.
                 p_data_out = 0;
                 p_txtError = ce.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException trex)
             {
                 p_data_out = 0;
                 p_txtError = trex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {

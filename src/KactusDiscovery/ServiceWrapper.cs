@@ -13,6 +13,8 @@ namespace KactusDiscovery
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
+            // The factory is only this channel's: it goes when the channel is closed or aborted.
+            ((ICommunicationObject)Channel).Closed += delegate { factory.Abort(); };
         }
 
         public T Channel { get; private set; }

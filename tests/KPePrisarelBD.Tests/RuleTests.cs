@@ -38,13 +38,13 @@ namespace KPePrisarelBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_returns_0_and_the_error_text_when_the_link_is_gone()
+        public void ProgramLogin_returns_1_and_the_error_text_when_the_link_is_gone()
         {
             Conectar();
             Reiniciar();
             object datos;
             string error;
-            Assert.Equal(0, Kp.ProgramLogin(new object[] { "usuario", "clave" }, out datos, out error));
+            Assert.Equal(1, Kp.ProgramLogin(new object[] { "usuario", "clave" }, out datos, out error));
             Assert.Equal(0, datos);
             Assert.NotEmpty(error);
         }
