@@ -12,7 +12,7 @@ namespace KPePrisarelBD
     [Guid("F800A48C-D34B-4F21-A413-AD91C1259079")]
     public interface IKPePrisarel
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -47,7 +47,7 @@ namespace KPePrisarelBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             // A return of 1 is a failed login: refused, or lost on a communication or timeout error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -59,15 +59,15 @@ namespace KPePrisarelBD
         /// Keeps both values so InicializaServer can open an equal channel later. Every call
         /// aborts the previous channel, which may be broken, and replaces it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (this.com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            this.com = new ServiceWrapper<IKPePrisarelWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IKPePrisarelWCF>(host, port).Channel;
         }
 
         /// <summary>
@@ -359,8 +359,8 @@ namespace KPePrisarelBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_port;
 
         public int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError)
         {
