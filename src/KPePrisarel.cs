@@ -63,11 +63,11 @@ namespace KPePrisarelBD
         {
             g_host = host;
             g_port = port;
-            if (this.com != null)
+            if (this.server != null)
             {
-                ((IClientChannel)com).Abort();
+                ((IClientChannel)server).Abort();
             }
-            this.com = new ServiceWrapper<IKPePrisarelWCF>(host, port).Channel;
+            this.server = new ServiceWrapper<IKPePrisarelWCF>(host, port).Channel;
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace KPePrisarelBD
 
             try
             {
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = server.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply becomes DBNull.Value so the COM caller receives a null variant
                 // rather than an empty reference.
                 if (result == null)
@@ -101,7 +101,7 @@ namespace KPePrisarelBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object r = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object r = server.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (r == null)
                 {
                     return DBNull.Value;
@@ -114,7 +114,7 @@ namespace KPePrisarelBD
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object r = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object r = server.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (r == null)
                 {
                     return DBNull.Value;
@@ -159,7 +159,7 @@ namespace KPePrisarelBD
             }
             try
             {
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref nParams, ref OwnerData);
+                object result = server.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref nParams, ref OwnerData);
                 // The caller always gets an empty string back in Params, never the array the
                 // service returned.
                 Params = "";
@@ -172,7 +172,7 @@ namespace KPePrisarelBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref nParams, ref OwnerData);
+                object result = server.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref nParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -180,7 +180,7 @@ namespace KPePrisarelBD
             {
 
                 this.InicializaServer();
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref nParams, ref OwnerData);
+                object result = server.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref nParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -209,7 +209,7 @@ namespace KPePrisarelBD
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, nData);
+                return server.AS_DataRequest(ProviderName, nData);
             }
             catch (FaultException faultEx)
             {
@@ -218,7 +218,7 @@ namespace KPePrisarelBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return com.AS_DataRequest(ProviderName, nData);
+                return server.AS_DataRequest(ProviderName, nData);
             }
             catch (TimeoutException e)
             {
@@ -234,7 +234,7 @@ namespace KPePrisarelBD
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return server.AS_GetProviderNames();
             }
             catch (FaultException faultEx)
             {
@@ -243,7 +243,7 @@ namespace KPePrisarelBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return com.AS_GetProviderNames();
+                return server.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -259,7 +259,7 @@ namespace KPePrisarelBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return server.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException faultEx)
             {
@@ -268,7 +268,7 @@ namespace KPePrisarelBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return server.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -284,7 +284,7 @@ namespace KPePrisarelBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return server.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException faultEx)
             {
@@ -293,7 +293,7 @@ namespace KPePrisarelBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return server.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -313,7 +313,7 @@ namespace KPePrisarelBD
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                server.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException faultEx)
             {
@@ -339,11 +339,11 @@ namespace KPePrisarelBD
         /// </summary>
         public void Dispose()
         {
-            if (this.com != null)
+            if (this.server != null)
             {
                 // Channels made by a WCF ChannelFactory also implement IClientChannel, which gives
                 // access to State, Abort and Close.
-                IClientChannel channel = (IClientChannel)com;
+                IClientChannel channel = (IClientChannel)server;
                 if (channel.State == CommunicationState.Faulted)
                 {
                     channel.Abort();
@@ -355,7 +355,7 @@ namespace KPePrisarelBD
             }
         }
 
-        private KPePrisarelBD.ServiceReference.IKPePrisarelWCF com;
+        private IKPePrisarelWCF server;
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
@@ -371,7 +371,7 @@ namespace KPePrisarelBD
                 this.g_data_in = p_data_in;
                 Object[] dataIn = (Object[])p_data_in;
                 Object[] dataOut;
-                int rep = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+                int rep = server.ProgramLogin(dataIn, out dataOut, out p_txtError);
                 p_data_out = dataOut;
                 return rep;
             }
@@ -418,7 +418,7 @@ namespace KPePrisarelBD
             try
             {
                 Object[] dataOut;
-                int res = com.Generic(nDataIN, out dataOut);
+                int res = server.Generic(nDataIN, out dataOut);
                 pDataOUT = dataOut;
                 return res;
             }
@@ -446,7 +446,7 @@ namespace KPePrisarelBD
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return server.BuscarFechaServidor();
             }
             catch (FaultException faultEx)
             {
@@ -472,7 +472,7 @@ namespace KPePrisarelBD
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                server.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException faultEx)
             {
@@ -502,7 +502,7 @@ namespace KPePrisarelBD
                 Object[] nPrograma = (Object[])pArrPrograma;
                 Object[] res;
                
-                        com.BuscarPathProgramaArreglo(nPrograma, pStParams, pStTipUsua, pStCodUsua, out res);
+                        server.BuscarPathProgramaArreglo(nPrograma, pStParams, pStTipUsua, pStCodUsua, out res);
                         pDataOUT = res;
                
 
@@ -530,7 +530,7 @@ namespace KPePrisarelBD
             try
             {
                 Object[] nDataIN = (Object[])pDataIN;
-                int datOut = com.GenerarRMT(nDataIN);
+                int datOut = server.GenerarRMT(nDataIN);
                 return datOut;
             }
             catch (FaultException faultEx)
@@ -556,7 +556,7 @@ namespace KPePrisarelBD
             try
             {
                 Object[] nDataIN = (Object[])pDataIN;
-                com.AsignaEmpresa(nDataIN);
+                server.AsignaEmpresa(nDataIN);
             }
             catch (FaultException faultEx)
             {
@@ -586,7 +586,7 @@ namespace KPePrisarelBD
             {
                 Object[] nDataIN = (Object[])pDataIN;
                 Object[] datOut;
-                int error = com.EjecutarSQL(nDataIN, out datOut, out pStError);
+                int error = server.EjecutarSQL(nDataIN, out datOut, out pStError);
                 pDataOUT = datOut;
                 return error;
             }
@@ -599,7 +599,7 @@ namespace KPePrisarelBD
                 this.InicializaServer();
                 Object[] nDataIN = (Object[])pDataIN;
                 Object[] datOut;
-                int d = com.EjecutarSQL(nDataIN, out datOut, out pStError);
+                int d = server.EjecutarSQL(nDataIN, out datOut, out pStError);
                 pDataOUT = datOut;
                 return d;
             }
@@ -608,7 +608,7 @@ namespace KPePrisarelBD
                 this.InicializaServer();
                 Object[] nDataIN = (Object[])pDataIN;
                 Object[] datOut;
-                int d = com.EjecutarSQL(nDataIN, out datOut, out pStError);
+                int d = server.EjecutarSQL(nDataIN, out datOut, out pStError);
                 pDataOUT = datOut;
                 return d;
             }
