@@ -33,7 +33,7 @@ namespace KPePrisarelBD
         /// Shown to the COM caller, together with the exception type name, when the link or a call
         /// times out instead of being retried.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KPePrisarel()
         {
@@ -222,7 +222,7 @@ namespace KPePrisarelBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -247,7 +247,7 @@ namespace KPePrisarelBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -272,7 +272,7 @@ namespace KPePrisarelBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -297,7 +297,7 @@ namespace KPePrisarelBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -325,7 +325,7 @@ namespace KPePrisarelBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -428,11 +428,11 @@ namespace KPePrisarelBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException trex)
             {
-                throw new COMException(trex.GetType().FullName + Message);
+                throw new COMException(trex.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -456,11 +456,11 @@ namespace KPePrisarelBD
             {
                 // The two spaces separate the type name from the message. The AS_ methods and
                 // Generic join them with no separator.
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException trex)
             {
-                throw new COMException(trex.GetType().FullName + "  " + Message);
+                throw new COMException(trex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -480,11 +480,11 @@ namespace KPePrisarelBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException trex)
             {
-                throw new COMException(trex.GetType().FullName + "  " + Message);
+                throw new COMException(trex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -513,11 +513,11 @@ namespace KPePrisarelBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException trex)
             {
-                throw new COMException(trex.GetType().FullName + "  " + Message);
+                throw new COMException(trex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -539,11 +539,11 @@ namespace KPePrisarelBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException trex)
             {
-                throw new COMException(trex.GetType().FullName + "  " + Message);
+                throw new COMException(trex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -564,11 +564,11 @@ namespace KPePrisarelBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException trex)
             {
-                throw new COMException(trex.GetType().FullName + "  " + Message);
+                throw new COMException(trex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
