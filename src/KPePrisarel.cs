@@ -124,9 +124,9 @@ namespace KPePrisarelBD
                     return r;
                 }
             }
-            catch (Exception o)
+            catch (Exception e)
             {
-                throw new COMException(o.GetType().FullName + o.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -148,7 +148,7 @@ namespace KPePrisarelBD
                 Params = "";
             }
             object[] nParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 nParams = (object[])Params;
             }
@@ -194,7 +194,7 @@ namespace KPePrisarelBD
         /// Anything other than DBNull must already be an object[]. The cast runs before the try, so
         /// a wrong type reaches the caller as InvalidCastException and not as a COMException.
         /// </summary>
-        public object AS_DataRequest(System.String ProviderName, System.Object Data)
+        public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] nData;
             if (!(Data is DBNull))
@@ -255,7 +255,7 @@ namespace KPePrisarelBD
             }
         }
 
-        public object AS_GetParams(System.String ProviderName, ref System.Object OwnerData)
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             try
             {
@@ -438,8 +438,6 @@ namespace KPePrisarelBD
             {
                 throw new COMException(e.GetType().FullName + e.Message);
             }
-
-
         }
 
         public DateTime BuscarFechaServidor()
@@ -496,16 +494,12 @@ namespace KPePrisarelBD
         {
             try
             {
-               
                 // Throws InvalidCastException if the input is not an object[], which the general
                 // catch below turns into a COMException.
                 Object[] nPrograma = (Object[])pArrPrograma;
                 Object[] res;
-               
-                        server.BuscarPathProgramaArreglo(nPrograma, pStParams, pStTipUsua, pStCodUsua, out res);
-                        pDataOUT = res;
-               
-
+                server.BuscarPathProgramaArreglo(nPrograma, pStParams, pStTipUsua, pStCodUsua, out res);
+                pDataOUT = res;
             }
             catch (FaultException faultEx)
             {
@@ -530,8 +524,7 @@ namespace KPePrisarelBD
             try
             {
                 Object[] nDataIN = (Object[])pDataIN;
-                int datOut = server.GenerarRMT(nDataIN);
-                return datOut;
+                return server.GenerarRMT(nDataIN);
             }
             catch (FaultException faultEx)
             {
